@@ -237,8 +237,10 @@ namespace Contracts.Templates
         protected override void OnGenerateFailed()
         {
             // Deletes the kerbal made in Generate, so an offer that never becomes active leaves no
-            // extra roster entry. The withdrawn, declined and offer-expired handlers do the same.
-            bool removed = HighLogic.CurrentGame.CrewRoster.Remove(crewMember.name);
+            // extra roster entry; when Generate fails before a kerbal is made there is none to delete.
+            // The withdrawn, declined and offer-expired handlers do the same.
+            if (crewMember != null)
+                HighLogic.CurrentGame.CrewRoster.Remove(crewMember.name);
         }
 
         protected override void OnWithdrawn()

@@ -74,12 +74,12 @@ namespace Contracts.Templates
 
         protected override string GetSynopsys()
         {
-            return "Launch a vessel to a high altitude of more than " + targetAltitude.ToString("N0") + "km.";
+            return "Launch a vessel to a high altitude of more than " + targetAltitude.ToString("N0") + "m.";
         }
 
         protected override string GetTitle()
         {
-            return "High Altitude " + targetAltitude + "km.";
+            return "High Altitude " + targetAltitude + "m.";
         }
 
         protected override string MessageCompleted()

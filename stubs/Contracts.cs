@@ -95,9 +95,9 @@ namespace Contracts
         #region lifecycle
 
         /// <summary>
-        /// Makes a contract of the type and calls its Generate. Returns null when Generate fails or
-        /// when a current contract of the same type has the same hash string; otherwise the
-        /// contract is offered and joins the current contracts.
+        /// Makes a contract of the type and calls its Generate. When Generate fails or a current
+        /// contract of the same type has the same hash string, calls OnGenerateFailed and returns
+        /// null; otherwise the contract is offered and joins the current contracts.
         /// </summary>
         public static Contract Generate(Type type, ContractPrestige prestige, int seed)
         {
@@ -106,7 +106,10 @@ namespace Contracts
             contract.MissionSeed = seed;
             contract.Agent = agents[new System.Random(seed).Next(agents.Length)];
             if (!contract.Generate())
+            {
+                contract.OnGenerateFailed();
                 return null;
+            }
             foreach (Contract other in ContractSystem.Instance.Contracts)
             {
                 if (other.GetType() == type && other.GetHashString() == contract.GetHashString())

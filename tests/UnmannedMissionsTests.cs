@@ -51,6 +51,7 @@ public class UnmannedMissionsTests
         ProgressTracking.Instance.SetRecord(3200);
         AltitudeRecord record = (AltitudeRecord)Generate(typeof(AltitudeRecord));
         Assert.Equal(9000, ((Contracts.Parameters.AltitudeRecord)record.Parameters[0]).goal);
+        Assert.Equal("High Altitude 9000m.", record.Title);
         AssertRewards(record, ContractPrestige.Trivial, 900, 4500, 18, 0);
 
         ConfigNode node = new ConfigNode("CONTRACT");
