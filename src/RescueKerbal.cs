@@ -237,8 +237,8 @@ namespace Contracts.Templates
         protected override void OnGenerateFailed()
         {
             // Deletes the kerbal made in Generate, so an offer that never becomes active leaves no
-            // extra roster entry; when Generate fails before a kerbal is made there is none to delete.
-            // The withdrawn, declined and offer-expired handlers do the same.
+            // extra roster entry. The withdrawn, declined and offer-expired handlers do the same.
+            // When Generate fails before a kerbal is made there is none to delete.
             if (crewMember != null)
                 HighLogic.CurrentGame.CrewRoster.Remove(crewMember.name);
         }
