@@ -183,9 +183,7 @@ namespace Contracts.Templates
 
         protected override void OnAccepted()
         {
-            Game activeGame = HighLogic.CurrentGame;
-            uint missionFlightControlledPartId = ShipConstruction.GetUniqueFlightID(activeGame.flightState);
-            uint missionFlightControlledPartId2 = missionFlightControlledPartId;
+            uint missionFlightControlledPartId = ShipConstruction.GetUniqueFlightID(HighLogic.CurrentGame.flightState);
 
             // The kerbal is added to both parameters here, on acceptance, not in Generate.
             BoardAnyVessel vesselParams = GetParameter<BoardAnyVessel>();
@@ -200,7 +198,6 @@ namespace Contracts.Templates
             // same orbit.
             if (Prestige == ContractPrestige.Significant)
             {
-                CelestialBody body = targetBody;
                 // Both bounds are radii from the body's centre, each the larger of a fraction of
                 // the radius and a multiple of the atmosphere height above the surface. For radius
                 // 600000 and atmosphere 70000: min = max(690000, 677000) = 690000 and max =
@@ -208,18 +205,14 @@ namespace Contracts.Templates
                 double minAltitude = Math.Max(targetBody.Radius + (targetBody.Radius * 0.15), targetBody.Radius + (targetBody.maxAtmosphereAltitude * 1.1));
                 double maxAltitude = Math.Max(targetBody.Radius + (targetBody.Radius * 0.2), targetBody.Radius + (targetBody.maxAtmosphereAltitude * 1.25));
 
-                orbit = Orbit.CreateRandomOrbitAround(body, minAltitude, maxAltitude);
+                orbit = Orbit.CreateRandomOrbitAround(targetBody, minAltitude, maxAltitude);
             }
             else
                 orbit = CelestialUtilities.GenerateOrbit(OrbitType.TUNDRA, MissionSeed, targetBody, ContractDefs.Rescue.HighOrbitDifficulty, 0);
 
-            string name = crewMember.name;
-            VesselType type = VesselType.EVA;
-            Orbit orbit2 = orbit;
-            int stage = 0;
             ConfigNode[] parts = new ConfigNode[]
             {
-                ProtoVessel.CreatePartNode("mk1pod.v2", missionFlightControlledPartId2, new ProtoCrewMember[]
+                ProtoVessel.CreatePartNode("mk1pod.v2", missionFlightControlledPartId, new ProtoCrewMember[]
                 {
                     crewMember
                 })
@@ -228,10 +221,9 @@ namespace Contracts.Templates
             {
                 ProtoVessel.CreateDiscoveryNode(DiscoveryLevels.Unowned, UntrackedObjectClass.A, TimeDeadline * 2, TimeDeadline * 2)
             };
-            ConfigNode node = ProtoVessel.CreateVesselNode(name, type, orbit2, stage, parts, situations);
+            ConfigNode node = ProtoVessel.CreateVesselNode(crewMember.name, VesselType.EVA, orbit, 0, parts, situations);
 
-            Game lastGame = HighLogic.CurrentGame;
-            ProtoVessel protoVessel = lastGame.AddVessel(node);
+            HighLogic.CurrentGame.AddVessel(node);
         }
 
         protected override void OnGenerateFailed()
