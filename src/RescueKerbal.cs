@@ -133,8 +133,8 @@ namespace Contracts.Templates
                 List<CelestialBody> bodyList = GetBodies(typeof(Progress.Progress_Orbit_Kerbin).Name);
 
                 // Exclude the sun and the home world.
-                bool removed = bodyList.Remove(Planetarium.fetch.Sun);
-                removed = bodyList.Remove(Planetarium.fetch.Home);
+                bodyList.Remove(Planetarium.fetch.Sun);
+                bodyList.Remove(Planetarium.fetch.Home);
                 if (bodyList.Count == 0)
                     return false;
 
@@ -162,7 +162,7 @@ namespace Contracts.Templates
             board.SetFunds(5000f, targetBody);
             board.SetReputation(10f, targetBody);
 
-            ContractParameter recover = AddParameter(new RecoverKerbal("Transport " + crewMember.name, RecoverKerbal.CompleteCondition.All, RecoverKerbal.CompleteCondition.All), "RecoverKerbal");
+            AddParameter(new RecoverKerbal("Transport " + crewMember.name, RecoverKerbal.CompleteCondition.All, RecoverKerbal.CompleteCondition.All), "RecoverKerbal");
 
 
             // Expiry, deadline and the contract-level rewards all come from ContractDefs.Rescue,
@@ -237,17 +237,17 @@ namespace Contracts.Templates
 
         protected override void OnWithdrawn()
         {
-            bool removed = HighLogic.CurrentGame.CrewRoster.Remove(crewMember.name);
+            HighLogic.CurrentGame.CrewRoster.Remove(crewMember.name);
         }
 
         protected override void OnDeclined()
         {
-            bool removed = HighLogic.CurrentGame.CrewRoster.Remove(crewMember.name);
+            HighLogic.CurrentGame.CrewRoster.Remove(crewMember.name);
         }
 
         protected override void OnOfferExpired()
         {
-            bool removed = HighLogic.CurrentGame.CrewRoster.Remove(crewMember.name);
+            HighLogic.CurrentGame.CrewRoster.Remove(crewMember.name);
         }
 
         protected override void OnParameterStateChange(ContractParameter p)
@@ -263,7 +263,7 @@ namespace Contracts.Templates
                 // only sends a message. Either completion turns the kerbal into regular crew.
                 if (p.ID == "RecoverKerbal")
                 {
-                    bool complete = Complete();
+                    Complete();
                 }
 
             }

@@ -136,9 +136,9 @@ namespace Contracts.Templates
 
             // The parameter type is fully qualified because the enclosing class has the same
             // simple name; ReachSpace below does the same.
-            ContractParameter p = AddParameter(new Contracts.Parameters.AltitudeRecord(targetAltitude));
+            AddParameter(new Contracts.Parameters.AltitudeRecord(targetAltitude));
 
-            bool required = AddKeywordsRequired(new string[] { ContractKeywords.Unmanned });
+            AddKeywordsRequired(new string[] { ContractKeywords.Unmanned });
 
             // Neither an offer expiry nor a completion deadline applies.
             expiryType = DeadlineType.None;
@@ -225,9 +225,9 @@ namespace Contracts.Templates
         {
             prestige = ContractPrestige.Trivial;
             // Completion rests on the LaunchVessel parameter alone.
-            ContractParameter p = AddParameter(new LaunchVessel());
+            AddParameter(new LaunchVessel());
 
-            bool required = AddKeywordsRequired(new string[] { ContractKeywords.Unmanned });
+            AddKeywordsRequired(new string[] { ContractKeywords.Unmanned });
 
             expiryType = DeadlineType.None;
             deadlineType = DeadlineType.None;
@@ -305,10 +305,9 @@ namespace Contracts.Templates
         {
             prestige = ContractPrestige.Exceptional;
             // The orbit parameter is tied to the body at index 1 of FlightGlobals.Bodies.
-            OrbitKerbin orbitKerbin = this;
-            ContractParameter p = orbitKerbin.AddParameter(new EnterOrbit(FlightGlobals.Bodies[1]));
+            AddParameter(new EnterOrbit(FlightGlobals.Bodies[1]));
 
-            bool required = AddKeywordsRequired(new string[] { ContractKeywords.Unmanned });
+            AddKeywordsRequired(new string[] { ContractKeywords.Unmanned });
 
             expiryType = DeadlineType.None;
             deadlineType = DeadlineType.None;
@@ -379,9 +378,9 @@ namespace Contracts.Templates
         protected override bool Generate()
         {
             prestige = ContractPrestige.Exceptional;
-            ContractParameter p = AddParameter(new Contracts.Parameters.ReachSpace());
+            AddParameter(new Contracts.Parameters.ReachSpace());
 
-            bool required = AddKeywordsRequired(new string[] { ContractKeywords.Unmanned });
+            AddKeywordsRequired(new string[] { ContractKeywords.Unmanned });
 
             expiryType = DeadlineType.None;
             deadlineType = DeadlineType.None;

@@ -160,12 +160,10 @@ namespace Contracts
             return true;
         }
 
-        public bool Complete()
+        public void Complete()
         {
-            if (state == State.Completed)
-                return false;
-            End(State.Completed);
-            return true;
+            if (state != State.Completed)
+                End(State.Completed);
         }
 
         void End(State final)
@@ -201,18 +199,13 @@ namespace Contracts
             return Parameters.OfType<T>().FirstOrDefault();
         }
 
-        protected bool AddKeywordsRequired(params string[] keywords)
+        protected void AddKeywordsRequired(params string[] keywords)
         {
-            bool added = false;
             foreach (string k in keywords)
             {
                 if (!KeywordsRequired.Contains(k))
-                {
                     KeywordsRequired.Add(k);
-                    added = true;
-                }
             }
-            return added;
         }
 
         protected void SetExpiry(float minDays, float maxDays)

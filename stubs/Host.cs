@@ -90,11 +90,9 @@ public class Game
     public FlightState flightState = new FlightState();
     public Dictionary<SpaceCenterFacility, float> facilityLevels = new Dictionary<SpaceCenterFacility, float>();
 
-    public ProtoVessel AddVessel(ConfigNode node)
+    public void AddVessel(ConfigNode node)
     {
-        ProtoVessel vessel = new ProtoVessel(node, this);
-        flightState.protoVessels.Add(vessel);
-        return vessel;
+        flightState.protoVessels.Add(new ProtoVessel(node, this));
     }
 }
 
@@ -123,9 +121,9 @@ public class KerbalRoster
         return kerbal;
     }
 
-    public bool Remove(string name)
+    public void Remove(string name)
     {
-        return Crew.Remove(this[name]);
+        Crew.Remove(this[name]);
     }
 }
 
