@@ -186,8 +186,8 @@ namespace Contracts.Templates
             uint missionFlightControlledPartId = ShipConstruction.GetUniqueFlightID(HighLogic.CurrentGame.flightState);
 
             // The kerbal is added to both parameters here, on acceptance, not in Generate.
-            BoardAnyVessel vesselParams = GetParameter<BoardAnyVessel>();
-            vesselParams.AddKerbal(crewMember.name);
+            BoardAnyVessel boardAnyVessel = GetParameter<BoardAnyVessel>();
+            boardAnyVessel.AddKerbal(crewMember.name);
 
             RecoverKerbal recoverKerbal = GetParameter<RecoverKerbal>();
             recoverKerbal.AddKerbal(crewMember.name);
